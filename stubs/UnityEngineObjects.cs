@@ -366,7 +366,7 @@ namespace UnityEngine
             {
                 foreach (Coroutine coroutine in behaviour.coroutines.ToArray())
                 {
-                    if (!coroutine.stopped && coroutine.startFrame < Time.frameCount && !coroutine.routine.MoveNext())
+                    if (!coroutine.stopped && coroutine.startFrame < Time.frameCount && !Logged(() => coroutine.routine.MoveNext()))
                     {
                         behaviour.coroutines.Remove(coroutine);
                     }
@@ -383,7 +383,22 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour behaviour in ActiveBehaviours())
             {
-                behaviour.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes)?.Invoke(behaviour, null);
+                MethodInfo method = behaviour.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes);
+                Logged(() => method?.Invoke(behaviour, null) != null);
+            }
+        }
+
+        // As the engine does, an exception in a script is logged and the other scripts go on.
+        private static bool Logged(Func<bool> step)
+        {
+            try
+            {
+                return step();
+            }
+            catch (Exception exception)
+            {
+                Debug.Log((exception as TargetInvocationException)?.InnerException ?? exception);
+                return false;
             }
         }
     }
