@@ -109,6 +109,11 @@ public class StandaloneApp
         EngineHost.StartScene();
     }
 
+    /// <summary>
+    /// A named object of the scene: App, MeshAnalysis, CrossSection, Visualiser and the others.
+    /// </summary>
+    public GameObject this[string name] => objects[name];
+
     public static void Main()
     {
         Console.OutputEncoding = Encoding.UTF8;

@@ -407,7 +407,7 @@ public class StandaloneAppLogic : MonoBehaviour
                 }
 
                 OBJLoader loader = new OBJLoader();
-                loader.Load(text).transform.parent = meshParent;
+                loader.Load(text).transform.SetParent(meshParent, false);
                 meshParent.position = Vector3.zero;
                 meshParent.rotation = Quaternion.identity;
 
@@ -689,8 +689,6 @@ public class StandaloneAppLogic : MonoBehaviour
         if (inputFlipMesh != null)
         {
             inputFlipMesh.isOn = false;
-
-            AdjustMeshFlip();
         }
 
         if (wasMeshInnitialized == false)
@@ -731,6 +729,8 @@ public class StandaloneAppLogic : MonoBehaviour
         }
 
         isSetupUnderway = false;
+
+        AdjustMeshFlip();
     }
 
     /// <summary>
