@@ -748,7 +748,7 @@ public class MeshCrossSectionCombined : MonoBehaviour
                             referencePoint = currentLine.vertices[1];
                         }
 
-                        float pointAngle = Mathf.Min(Vector3.Angle(outerLineDirection, referenceDirection), Vector3.Angle(outerLineDirection, -referenceDirection));
+                        float pointAngle = Vector3.Angle(outerLineDirection, referenceDirection);
                         if (pointAngle <= maxCornerAngle)
                         {
                             cornerPoints.Add(referencePoint);

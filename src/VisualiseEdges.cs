@@ -822,8 +822,8 @@ public class VisualiseEdges : MonoBehaviour
 
                     if (changeScaleTextSide == false)
                     {
-                        scaleStartPos.x -= textWidth * 0.5f - scaleTextDistance * 0.5f;
-                        scaleEndPos.x -= textWidth * 0.5f - scaleTextDistance * 0.5f;
+                        scaleStartPos.x -= textWidth * 0.5f + scaleTextDistance * 0.5f;
+                        scaleEndPos.x -= textWidth * 0.5f + scaleTextDistance * 0.5f;
                         scaleTextTransform.position = scaleCenter + Vector3.right * scaleSizeX * 0.5f - Vector3.right * textWidth * 0.5f;
                     }
                     else
@@ -846,8 +846,8 @@ public class VisualiseEdges : MonoBehaviour
                     }
                     else
                     {
-                        scaleStartPos.z -= scaleTextHeight * 0.5f - scaleTextDistance * 0.5f;
-                        scaleEndPos.z -= scaleTextHeight * 0.5f - scaleTextDistance * 0.5f;
+                        scaleStartPos.z -= scaleTextHeight * 0.5f + scaleTextDistance * 0.5f;
+                        scaleEndPos.z -= scaleTextHeight * 0.5f + scaleTextDistance * 0.5f;
                         scaleTextTransform.position = scaleCenter + Vector3.forward * scaleSizeZ * 0.5f - Vector3.forward * scaleTextHeight * 0.5f;
                     }
                     break;

@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -15,9 +17,14 @@ public class Session
 
     public readonly StandaloneApp App = new StandaloneApp();
     public readonly string Folder = Directory.CreateTempSubdirectory().FullName;
+    public readonly StringWriter Log = new StringWriter();
     public string Screen;
 
-    public Session() { Screen = App.Screen(); }
+    public Session()
+    {
+        Console.SetOut(Log);
+        Screen = App.Screen();
+    }
 
     public string Run(params string[] commands)
     {
@@ -52,5 +59,16 @@ public class Session
             }
         }
         return null;
+    }
+
+    /// <summary>
+    /// The LINE entities of a DXF file as start x, start y, end x, end y, and the TEXT positions as x, y.
+    /// </summary>
+    public static (float[][] lines, float[][] texts) ReadDxf(string path)
+    {
+        string[] dxf = File.ReadAllLines(path);
+        float[][] Entities(string type, int[] offsets) => Enumerable.Range(0, dxf.Length).Where(i => dxf[i] == type)
+            .Select(i => offsets.Select(o => float.Parse(dxf[i + o])).ToArray()).ToArray();
+        return (Entities("LINE", new[] { 6, 8, 12, 14 }), Entities("TEXT", new[] { 6, 8 }));
     }
 }

@@ -160,14 +160,14 @@ public class StartJobTests
         Assert.Contains("configExportInfoOutput=\"Dateipfad ist ungültig.\"", session.Run("App.TryStartExport"));
 
         session.Run("App.configExportPathInput " + session.Folder, "App.TryStartExport");
-        string[] dxf = File.ReadAllLines(Directory.GetFiles(session.Folder, "CrossSection_*.dxf").Single());
+        string dxf = Directory.GetFiles(session.Folder, "CrossSection_*.dxf").Single();
         byte[] png = File.ReadAllBytes(Directory.GetFiles(session.Folder, "CrossSection_*.png").Single());
 
         // 8 cut lines, the scale bar and its two caps, the four sides of the bounds, and the scale text.
-        Assert.Equal(15, dxf.Count(l => l == "LINE"));
-        Assert.Equal("1.00 m", dxf[Array.IndexOf(dxf, "TEXT") + 14]);
-        float[][] lines = Enumerable.Range(0, dxf.Length).Where(i => dxf[i] == "LINE")
-            .Select(i => new[] { 6, 8, 12, 14 }.Select(o => float.Parse(dxf[i + o])).ToArray()).ToArray();
+        (float[][] lines, float[][] texts) = Session.ReadDxf(dxf);
+        Assert.Equal(15, lines.Length);
+        Assert.Contains("\n1.00 m\n", File.ReadAllText(dxf));
+        Assert.Single(texts);
         // The cut runs round the box's square, from -1 to 1 about the image centre; the bounds are 4 by 4.
         Assert.All(lines.Take(8), l => Assert.Equal((1f, 1f), (Math.Max(Math.Abs(l[0]), Math.Abs(l[1])), Math.Max(Math.Abs(l[2]), Math.Abs(l[3])))));
         Assert.Equal(new[] { -2f, -2f, 2f, -2f }, lines[11]);
