@@ -94,7 +94,7 @@ public class StartJobTests
         Assert.Contains("plan: 8 edge lines", session.Run("App.inputCrossSectionThickness 2"));
 
         Assert.Contains("inputRefreshStepAmount=\"3\"", session.Run("App.inputRefreshStepAmount 3"));
-        Assert.Equal(3, ((MeshCrossSectionCombined)session.App["CrossSection"].GetComponent<MeshCrossSectionCombined>()).GetRefreshStepAmount());
+        Assert.Equal(3, session.App["CrossSection"].GetComponent<MeshCrossSectionCombined>().GetRefreshStepAmount());
     }
 
     [Fact]
