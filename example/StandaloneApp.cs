@@ -237,7 +237,7 @@ public class StandaloneApp
     {
         value = null;
         if (text == null) return false;
-        float[] numbers = text.Split(',').Select(n => float.TryParse(n, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : float.NaN).ToArray();
+        float[] numbers = Numbers(text.Split(','));
         bool numeric = !numbers.Any(float.IsNaN);
         if (type == typeof(string)) value = text;
         else if (type == typeof(bool) && bool.TryParse(text, out bool flag)) value = flag;
@@ -252,7 +252,7 @@ public class StandaloneApp
 
     private static string WithNumbers(string[] values, int count, Action<float[]> action)
     {
-        float[] numbers = values.Select(v => float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : float.NaN).ToArray();
+        float[] numbers = Numbers(values);
         if (numbers.Length != count || numbers.Any(float.IsNaN) || (count > 1 && numbers[count - 1] < 1))
         {
             return $"expected {count} number(s), got '{string.Join(" ", values)}'";
@@ -260,6 +260,10 @@ public class StandaloneApp
         action(numbers);
         return null;
     }
+
+    // Each word as a number, NaN where it is none.
+    private static float[] Numbers(string[] words) =>
+        words.Select(w => float.TryParse(w, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : float.NaN).ToArray();
 
     private static void RunFrames(int count)
     {
@@ -316,7 +320,10 @@ public class StandaloneApp
         return camera;
     }
 
-    private static FieldInfo FindField(Type type, string name)
+    /// <summary>
+    /// The field of that name, of any access, declared by the type or a base type.
+    /// </summary>
+    public static FieldInfo FindField(Type type, string name)
     {
         for (; type != null; type = type.BaseType)
         {

@@ -52,11 +52,8 @@ public class Session
     {
         foreach (Component component in App[objectName].GetComponentsInChildren<MonoBehaviour>())
         {
-            for (System.Type type = component.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info != null) return (T)info.GetValue(component);
-            }
+            FieldInfo info = StandaloneApp.FindField(component.GetType(), field);
+            if (info != null) return (T)info.GetValue(component);
         }
         return null;
     }
