@@ -126,11 +126,8 @@ public class StartJobTests
         Assert.Contains("left (x:0.00, y:0.00, width:1.00, height:1.00), right (x:0.00, y:0.00, width:0.00, height:0.00)", session.Run("App.SwitchSideView false"));
     }
 
-    private static float Distance(string screen)
-    {
-        string[] parts = screen.Split('\n').Single(l => l.StartsWith("orbit camera:")).Split('(', ')')[1].Split(',');
-        return new Vector3(float.Parse(parts[0]), float.Parse(parts[1]), float.Parse(parts[2])).magnitude;
-    }
+    // The orbit camera's distance from its target at the origin, unrounded.
+    private static float Distance(Session session) => session.App["LeftViewCamera"].transform.position.magnitude;
 
     [Fact]
     public void CameraOrbitsStopsAtThePolesAndZoomsNoCloserThanTheMinimum()
@@ -143,11 +140,14 @@ public class StartJobTests
         Assert.Contains("orbit camera: (0.00, -11.18, 0.00)", session.Run("hold S 400"));
         string before = session.Run("hold W 30");
         Assert.NotEqual(before, session.Run("drag 100 0 10"));
-        Assert.Equal(11.18f, Distance(session.Screen), 2);
+        Assert.Equal(11.18f, Distance(session), 2);
 
-        Assert.Equal(0.5f, Distance(session.Run("hold E 300")), 2);
-        Assert.True(Distance(session.Run("scroll -3")) > 0.5f);
-        Assert.True(Distance(session.Run("hold Q 10")) > 2f);
+        session.Run("hold E 300");
+        Assert.Equal(0.5f, Distance(session), 2);
+        session.Run("scroll -3");
+        Assert.True(Distance(session) > 0.5f);
+        session.Run("hold Q 10");
+        Assert.True(Distance(session) > 2f);
     }
 
     [Fact]
