@@ -80,8 +80,8 @@ public class CrossSectionRuleTests
     public void MeshOfTwoObjectsIsCombinedIntoOne()
     {
         Session session = new Session();
-        string tower = "o tower\nv 5 2 0\nv 6 2 0\nv 6 5 0\nv 5 5 0\nf 1 2 3 4\n";
-        string screen = session.LoadAndInitialise(Session.Box + tower.Replace("f 1 2 3 4", "f 9 10 11 12"));
+        string tower = "o tower\nv 5 2 0\nv 6 2 0\nv 6 5 0\nv 5 5 0\nf -4 -3 -2 -1\n";
+        string screen = session.LoadAndInitialise(Session.Box + tower);
 
         Assert.Contains("inputCrossSectionPositionY=2.5 [0..5]", screen);
         Assert.Contains("inputCrossSectionThickness=6 [0..12]", screen);

@@ -10,8 +10,7 @@ using static MeshAnalysisHelper;
 /// </summary>
 public class InspectorJobTests
 {
-    public const string LPrism = "v 0 0 0\nv 2 0 0\nv 2 0 1\nv 1 0 1\nv 1 0 2\nv 0 0 2\nv 0 1 0\nv 2 1 0\nv 2 1 1\nv 1 1 1\nv 1 1 2\nv 0 1 2\n" +
-        "f 1 2 3 4 5 6\nf 7 8 9 10 11 12\nf 1 2 8 7\nf 2 3 9 8\nf 3 4 10 9\nf 4 5 11 10\nf 5 6 12 11\nf 6 1 7 12\n";
+    private static readonly string LPrism = Session.Prism(0, 1, 0, 0, 2, 0, 2, 1, 1, 1, 1, 2, 0, 2);
     private const string Pyramid = "v -1 0 -1\nv 1 0 -1\nv 1 0 1\nv -1 0 1\nv 0 2 0\nf 1 2 3 4\nf 1 5 2\nf 2 5 3\nf 3 5 4\nf 4 5 1\n";
 
     [Fact]
@@ -61,9 +60,7 @@ public class InspectorJobTests
         Assert.Contains("plan: 12 edge lines", session.Run("CrossSection.StartAutoUpdate"));
 
         // A box beside a second box: two closed outlines of four corners each.
-        session.Run("App.OpenMeshPathSelectDialogue", "App.selectMeshPathInput " + session.Mesh("two", Session.Box + Session.Box.Replace("o Box", "o Other")
-            .Replace("v 1", "v 4").Replace("v -1", "v 2").Replace("f 1 2 3 4\n", "f 9 10 11 12\n").Replace("f 5 8 7 6", "f 13 16 15 14")
-            .Replace("f 1 5 6 2", "f 9 13 14 10").Replace("f 2 6 7 3", "f 10 14 15 11").Replace("f 3 7 8 4", "f 11 15 16 12").Replace("f 4 8 5 1", "f 12 16 13 9")));
+        session.Run("App.OpenMeshPathSelectDialogue", "App.selectMeshPathInput " + session.Mesh("two", Session.Box + Session.Prism(0, 2, 2, -1, 4, -1, 4, 1, 2, 1)));
         session.Run("App.TryLoadMeshFromInputPath", "App.InnitializeMesh", "CrossSection.getSections true", "CrossSection.getSectionClusters true", "CrossSection.extractCorners true");
         Assert.Contains("amount of segements:2", session.Log.ToString());
         Assert.Contains("amount of clusters:2", session.Log.ToString());

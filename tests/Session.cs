@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using UnityEngine;
 using Xunit;
 
@@ -12,13 +13,38 @@ using Xunit;
 /// </summary>
 public class Session
 {
-    public const string Box = "o Box\nv -1 0 -1\nv 1 0 -1\nv 1 0 1\nv -1 0 1\nv -1 2 -1\nv 1 2 -1\nv 1 2 1\nv -1 2 1\n" +
-        "f 1 2 3 4\nf 5 8 7 6\nf 1 5 6 2\nf 2 6 7 3\nf 3 7 8 4\nf 4 8 5 1\n";
+    public static readonly string Box = Prism(0, 2, -1, -1, 1, -1, 1, 1, -1, 1);
 
     public readonly StandaloneApp App = new StandaloneApp();
     public readonly string Folder = Directory.CreateTempSubdirectory().FullName;
     public readonly StringWriter Log = new StringWriter();
     public string Screen;
+
+    /// <summary>
+    /// OBJ text of a prism: the polygon of the (x, z) corners from height y0 to y1, its bottom, its top and a side
+    /// a corner. Faces count back from the last vertex, so that prisms can follow each other in one file.
+    /// </summary>
+    public static string Prism(float y0, float y1, params float[] cornersXZ)
+    {
+        int n = cornersXZ.Length / 2;
+        StringBuilder obj = new StringBuilder();
+        foreach (float y in new[] { y0, y1 })
+        {
+            for (int i = 0; i < n; i++)
+            {
+                obj.Append(FormattableString.Invariant($"v {cornersXZ[2 * i]} {y} {cornersXZ[2 * i + 1]}\n"));
+            }
+        }
+        // Bottom corner i is vertex i - 2n, top corner i is vertex i - n.
+        obj.Append("f " + string.Join(" ", Enumerable.Range(-2 * n, n)) + "\n");
+        obj.Append("f " + string.Join(" ", Enumerable.Range(-n, n)) + "\n");
+        for (int i = 0; i < n; i++)
+        {
+            int j = (i + 1) % n;
+            obj.Append($"f {i - 2 * n} {j - 2 * n} {j - n} {i - n}\n");
+        }
+        return obj.ToString();
+    }
 
     public Session()
     {

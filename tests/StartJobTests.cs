@@ -9,8 +9,7 @@ using Xunit;
 /// </summary>
 public class StartJobTests
 {
-    private const string OffsetBox = "v 3 0 0\nv 4 0 0\nv 4 0 2\nv 3 0 2\nv 3 1 0\nv 4 1 0\nv 4 1 2\nv 3 1 2\n" +
-        "f 1 2 3 4\nf 5 8 7 6\nf 1 5 6 2\nf 2 6 7 3\nf 3 7 8 4\nf 4 8 5 1\n";
+    private static readonly string OffsetBox = Session.Prism(0, 1, 3, 0, 4, 0, 4, 2, 3, 2);
     private const string StartCamera = "orbit camera: (0.00, 5.00, -10.00)";
 
     [Fact]
