@@ -49,6 +49,11 @@ public class MeshAnalysisHelper : MonoBehaviour
         {
             index = ~index - 1;
         }
+        else
+        {
+            // A hit may be any of several equal entries: move on to the last of them.
+            while (index + 1 < values.Length && values[index + 1] == UpperLimit) { index++; }
+        }
 
         if (index >= 0 && index < values.Length)
         {
@@ -71,6 +76,11 @@ public class MeshAnalysisHelper : MonoBehaviour
         if (index < 0)
         {
             index = ~index - 1;
+        }
+        else
+        {
+            // A hit may be any of several equal entries: move on to the last of them.
+            while (index + 1 < values.Length && values[index + 1] == lowerLimit) { index++; }
         }
 
         if (index >= -1 && index < values.Length)

@@ -23,6 +23,9 @@ public class InspectorJobTests
         // A slice of 0.8 around the analysis object's height 0 holds the two bottom triangles.
         Assert.Contains("debug lines: 18", session.Run("MeshAnalysis.showTrianglesByHeight true"));
         Assert.Contains("debug lines: 36", session.Run("MeshAnalysis.useSetHeights true", "MeshAnalysis.showTrianglesAboveHeight 0.5", "MeshAnalysis.showTrianglesBelowHeight 1.5"));
+        // Limits equal to repeated heights: the eight sides lie at 1, the two top triangles at 2.
+        Assert.Contains("debug lines: 36", session.Run("MeshAnalysis.showTrianglesAboveHeight 0", "MeshAnalysis.showTrianglesBelowHeight 1"));
+        Assert.Contains("debug lines: 18", session.Run("MeshAnalysis.showTrianglesAboveHeight 1", "MeshAnalysis.showTrianglesBelowHeight 2"));
         Assert.Contains("debug lines: 12", session.Run("MeshAnalysis.showTrianglesByHeight false"));
 
         // A bottom triangle, then with its three neighbours.

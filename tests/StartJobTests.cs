@@ -91,6 +91,8 @@ public class StartJobTests
             line => Assert.All(line.vertices, v => Assert.Equal(0.5f, v.y, 4)));
         Assert.Contains("plan: 0 edge lines", session.Run("App.inputCrossSectionThickness 0"));
         Assert.Contains("plan: 8 edge lines", session.Run("App.inputCrossSectionThickness 2"));
+        // The window reaches up to 1, the height of every side triangle.
+        Assert.Contains("plan: 8 edge lines", session.Run("App.inputCrossSectionThickness 1"));
 
         Assert.Contains("inputRefreshStepAmount=\"3\"", session.Run("App.inputRefreshStepAmount 3"));
         Assert.Equal(3, session.App["CrossSection"].GetComponent<MeshCrossSectionCombined>().GetRefreshStepAmount());
