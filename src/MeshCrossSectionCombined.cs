@@ -120,6 +120,13 @@ public class MeshCrossSectionCombined : MonoBehaviour
         meshVertices = vertices;
         meshTriangles = triangles;
         meshTriangleHeights = heights;
+
+        // a pass under way still counts the old triangles: start it again on the new ones
+        if (doUpdate)
+        {
+            StopAutoUpdate();
+            StartAutoUpdate();
+        }
     }
 
     public int GetRefreshStepAmount()

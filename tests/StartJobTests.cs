@@ -78,6 +78,10 @@ public class StartJobTests
         Assert.Contains("inputCrossSectionPositionY=1 [0..2]", screen);
         Assert.Contains("inputCrossSectionThickness=4 [0..8]", screen);
         Assert.Contains("inputCrossSectionPositionYText=\"1\"", screen);
+
+        // A smaller mesh initialised while the box's cut is under way, a step a frame, is cut in its turn.
+        session.Run("App.inputRefreshStepAmount 100", "frames 1", "App.OpenMeshPathSelectDialogue", "App.selectMeshPathInput " + session.Mesh("triangle", "v 0 0 0\nv 1 2 0\nv 0 2 1\nf 1 2 3\n"), "App.TryLoadMeshFromInputPath");
+        Assert.Contains("plan: 1 edge lines", session.Run("App.InnitializeMesh"));
     }
 
     [Fact]
