@@ -411,11 +411,11 @@ public class StandaloneAppLogic : MonoBehaviour
                 meshParent.position = Vector3.zero;
                 meshParent.rotation = Quaternion.identity;
 
+                wasMeshInnitialized = false;
+
                 AdjustInputUIValuesStandard();
 
                 CloseMeshPathSelectDialogue();
-
-                wasMeshInnitialized = false;
             }
             else
             {

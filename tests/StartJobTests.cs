@@ -40,13 +40,15 @@ public class StartJobTests
 
         session.Run("App.selectMeshPathInput " + session.Mesh("box", Session.Box));
         Assert.Contains("dialogues open: none", session.Run("App.TryLoadMeshFromInputPath"));
-        session.Run("App.inputMeshPositionX 2", "App.inputMeshRotationY 90", "App.inputFlipMesh true");
+        session.Run("App.InnitializeMesh", "App.inputShowPlane true", "App.inputMeshPositionX 2", "App.inputMeshRotationY 90", "App.inputFlipMesh true");
 
         session.Run("App.OpenMeshPathSelectDialogue", "App.selectMeshPathInput " + session.Mesh("offset", OffsetBox) + ".obj");
         screen = session.Run("App.TryLoadMeshFromInputPath");
         Assert.Contains("inputMeshPositionX=\"0\"", screen);
         Assert.Contains("inputMeshRotationY=0 [0..360]", screen);
         Assert.Contains("inputFlipMesh=False", screen);
+        Assert.Contains("inputCrossSectionPositionY=0 [0..0]", screen);
+        Assert.Contains("inputShowPlane=False", screen);
         // Only the new mesh, where its file puts it.
         screen = session.Run("App.InnitializeMesh");
         Assert.Contains("inputCrossSectionPositionY=0.5 [0..1]", screen);
