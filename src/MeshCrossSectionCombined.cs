@@ -765,6 +765,8 @@ public class MeshCrossSectionCombined : MonoBehaviour
                         // use this for reference in next round
                         lastLine = currentLine;
                     }
+                    // skip only the first line of the cluster, also when its first section holds no other
+                    startIndex = 0;
                 }
                 cornerClusters.Add(new SectionClusterCornersInfo(cornerPoints, sectionClusterInfo.doesLoop));
             }

@@ -21,10 +21,10 @@ public class SectionRuleTests
             return sectionClusterInfos;
         }
 
-        public List<SectionClusterCornersInfo> Corners(float maxAngle, SectionInfo section)
+        public List<SectionClusterCornersInfo> Corners(float maxAngle, params SectionInfo[] sections)
         {
             maxCornerAngle = maxAngle;
-            Cluster(section);
+            Cluster(sections);
             ExtractCorners();
             return cornerClusters;
         }
@@ -89,5 +89,15 @@ public class SectionRuleTests
         SectionClusterCornersInfo found = Probe().Corners(maxAngle, section).Single();
 
         Assert.Equal(corners, string.Join(", ", found.cornerPoints.Select(p => $"{p.x} {p.z}")));
+    }
+
+    [Fact]
+    public void OpenOutlineStartingWithASectionOfOneLineKeepsTheCornerAtItsEnd()
+    {
+        // One line from x 0 to 1, then a section that turns there and runs on straight.
+        SectionInfo turn = Section(new Vector3(1, 0, 0), new Vector3(1, 0, 1), new Vector3(1, 0, 2));
+        SectionClusterCornersInfo found = Probe().Corners(90, Along(0, 1), turn).Single();
+
+        Assert.Equal("1 0", string.Join(", ", found.cornerPoints.Select(p => $"{p.x} {p.z}")));
     }
 }
