@@ -147,6 +147,16 @@ public class MeshCrossSectionCombined : MonoBehaviour
         StartAutoUpdate();
     }
 
+    protected void OnEnable()
+    {
+        // the engine ends the update coroutine when the object is switched off: start it again
+        if (doUpdate)
+        {
+            doUpdate = false;
+            StartAutoUpdate();
+        }
+    }
+
     protected void Update()
     {
         if (getSections)

@@ -71,7 +71,27 @@ namespace UnityEngine
 
         public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
-        public void SetActive(bool value) { activeSelf = value; }
+        /// <summary>
+        /// As the engine does: going inactive ends the coroutines of the scripts here and below; going active calls
+        /// their OnEnable.
+        /// </summary>
+        public void SetActive(bool value)
+        {
+            bool wasActive = activeInHierarchy;
+            MonoBehaviour[] before = GetComponentsInChildren<MonoBehaviour>();
+            activeSelf = value;
+            if (wasActive && !activeInHierarchy)
+            {
+                foreach (MonoBehaviour behaviour in before)
+                {
+                    behaviour.coroutines.ToList().ForEach(behaviour.StopCoroutine);
+                }
+            }
+            else if (!wasActive && activeInHierarchy)
+            {
+                Array.ForEach(GetComponentsInChildren<MonoBehaviour>(), behaviour => EngineHost.Send(behaviour, "OnEnable"));
+            }
+        }
 
         public T AddComponent<T>() where T : Component, new()
         {
@@ -335,6 +355,7 @@ namespace UnityEngine
         public static void StartScene()
         {
             Call("Awake");
+            Call("OnEnable");
             Call("Start");
             lastFrameTime = clock.Elapsed.TotalSeconds;
         }
@@ -378,9 +399,17 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour behaviour in ActiveBehaviours())
             {
-                MethodInfo method = behaviour.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes);
-                Logged(() => method?.Invoke(behaviour, null) != null);
+                Send(behaviour, message);
             }
+        }
+
+        /// <summary>
+        /// Calls the script's method of that name, if it is enabled and has one.
+        /// </summary>
+        internal static void Send(MonoBehaviour behaviour, string message)
+        {
+            MethodInfo method = behaviour.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes);
+            Logged(() => behaviour.enabled && method?.Invoke(behaviour, null) != null);
         }
 
         // As the engine does, an exception in a script is logged and the other scripts go on.

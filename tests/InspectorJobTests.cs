@@ -61,6 +61,10 @@ public class InspectorJobTests
 
         Assert.Contains("plan: 6 edge lines", session.Run("CrossSection.StopAutoUpdate", "CrossSection.useCornersToSimplify false"));
         Assert.Contains("plan: 12 edge lines", session.Run("CrossSection.StartAutoUpdate"));
+        // Switched off and on again, the cross-section updates the plan once more.
+        session.App["CrossSection"].SetActive(false);
+        session.App["CrossSection"].SetActive(true);
+        Assert.Contains("plan: 6 edge lines", session.Run("CrossSection.StartAutoUpdate", "CrossSection.useCornersToSimplify true"));
 
         // A box beside a second box: two closed outlines of four corners each.
         session.Run("App.OpenMeshPathSelectDialogue", "App.selectMeshPathInput " + session.Mesh("two", Session.Box + Session.Prism(0, 2, 2, -1, 4, -1, 4, 1, 2, 1)));
