@@ -410,8 +410,7 @@ public class MeshAnalysisCombined : MeshAnalysisBase
         {
             for (int i = lowerBoudaryIndex; i <= upperBoundaryIndex; i++)
             {
-                // Lasts one fixed time step because it is redrawn every frame.
-                DrawTriangle(meshTrianglesByAvgHeight[i], heightVisualisationColour, Time.fixedDeltaTime);
+                DrawTriangle(meshTrianglesByAvgHeight[i], heightVisualisationColour, heightVisualisationStayDuration);
             }
         }
 

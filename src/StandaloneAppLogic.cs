@@ -520,7 +520,7 @@ public class StandaloneAppLogic : MonoBehaviour
     {
         if(fpsCounter != null && Time.unscaledTime > fpsCounterTimer)
         {
-            fpsCounter.text = "" + (int)(fpsCounterUpdateInterval / Time.unscaledDeltaTime);
+            fpsCounter.text = "" + (int)(1f / Time.unscaledDeltaTime);
             fpsCounterTimer = Time.unscaledTime + fpsCounterUpdateInterval;
         }
     }

@@ -383,7 +383,7 @@ public class VisualiseEdges : MonoBehaviour
         switch(imageSizeType)
         {
             case ImageSizeType.SetImageSize:
-                edgeLineWidth = renderCamera.orthographicSize * 2 / imageSize.y;
+                edgeLineWidth = edgeLinePixelWidth * renderCamera.orthographicSize * 2 / imageSize.y;
                 break;
             case ImageSizeType.SetImageResolution:
                 edgeLineWidth = edgeLinePixelWidth / imagePixelsPerUnit;
@@ -955,7 +955,7 @@ public class VisualiseEdges : MonoBehaviour
         switch(imageSizeType)
         {
             case ImageSizeType.SetImageSize:
-                scaleLineWidth = renderCamera.orthographicSize * 2 / imageSize.y;
+                scaleLineWidth = scaleLinePixelWidth * renderCamera.orthographicSize * 2 / imageSize.y;
                 break;
             case ImageSizeType.SetImageResolution:
                 scaleLineWidth = scaleLinePixelWidth / imagePixelsPerUnit;

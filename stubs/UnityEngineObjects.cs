@@ -432,7 +432,6 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; } = 1f / 60;
         public static float unscaledDeltaTime => deltaTime;
         public static float unscaledTime { get; internal set; }
-        public static float fixedDeltaTime => 0.02f;
         public static int frameCount { get; internal set; }
     }
 
