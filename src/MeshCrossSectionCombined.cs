@@ -667,16 +667,19 @@ public class MeshCrossSectionCombined : MonoBehaviour
                 List<Vector3> cornerPoints = new List<Vector3>();
                 LineInfo lastLine;
                 int startIndex = 0;
+                // a backwards section is traced from its last line to its first
+                bool[] backwards = sectionClusterInfo.sectionBackwardsInfo;
+                int sectionIndex = 0;
                 if (sectionClusterInfo.doesLoop)
                 {
                     // start with last section (is a loop) and last line to close rift
                     SectionInfo startSection = sectionClusterInfo.sections[sectionClusterInfo.sections.Length - 1];
-                    lastLine = startSection.lines[startSection.lines.Count - 1];
+                    lastLine = startSection.lines[backwards[backwards.Length - 1] ? 0 : startSection.lines.Count - 1];
                 }
                 else
                 {
                     // start with first section and line
-                    lastLine = sectionClusterInfo.sections[0].lines[0];
+                    lastLine = sectionClusterInfo.sections[0].lines[backwards[0] ? sectionClusterInfo.sections[0].lines.Count - 1 : 0];
                     startIndex = 1;
                 }
                 // trace all lines
@@ -688,7 +691,7 @@ public class MeshCrossSectionCombined : MonoBehaviour
                         {
                             startIndex = 0;
                         }
-                        LineInfo currentLine = section.lines[i];
+                        LineInfo currentLine = section.lines[backwards[sectionIndex] ? section.lines.Count - 1 - i : i];
 
                         // determine shared point and use last lines direction as overall direction
                         float distance1 = Vector3.Distance(currentLine.vertices[0], lastLine.vertices[0]);
@@ -777,6 +780,7 @@ public class MeshCrossSectionCombined : MonoBehaviour
                     }
                     // skip only the first line of the cluster, also when its first section holds no other
                     startIndex = 0;
+                    sectionIndex++;
                 }
                 cornerClusters.Add(new SectionClusterCornersInfo(cornerPoints, sectionClusterInfo.doesLoop));
             }

@@ -91,11 +91,14 @@ public class SectionRuleTests
         Assert.Equal(corners, string.Join(", ", found.cornerPoints.Select(p => $"{p.x} {p.z}")));
     }
 
-    [Fact]
-    public void OpenOutlineStartingWithASectionOfOneLineKeepsTheCornerAtItsEnd()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void OpenOutlineStartingWithASectionOfOneLineKeepsTheCornerAtItsEnd(bool backwards)
     {
-        // One line from x 0 to 1, then a section that turns there and runs on straight.
-        SectionInfo turn = Section(new Vector3(1, 0, 0), new Vector3(1, 0, 1), new Vector3(1, 0, 2));
+        // One line from x 0 to 1, then a section that turns there and runs on straight, stored either way round.
+        Vector3[] points = { new Vector3(1, 0, 0), new Vector3(1, 0, 1), new Vector3(1, 0, 2) };
+        SectionInfo turn = Section(backwards ? points.Reverse().ToArray() : points);
         SectionClusterCornersInfo found = Probe().Corners(90, Along(0, 1), turn).Single();
 
         Assert.Equal("1 0", string.Join(", ", found.cornerPoints.Select(p => $"{p.x} {p.z}")));
