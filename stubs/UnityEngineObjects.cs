@@ -78,16 +78,15 @@ namespace UnityEngine
         public void SetActive(bool value)
         {
             bool wasActive = activeInHierarchy;
-            MonoBehaviour[] before = GetComponentsInChildren<MonoBehaviour>();
-            activeSelf = value;
-            if (wasActive && !activeInHierarchy)
+            if (wasActive && !value)
             {
-                foreach (MonoBehaviour behaviour in before)
+                foreach (MonoBehaviour behaviour in GetComponentsInChildren<MonoBehaviour>())
                 {
                     behaviour.coroutines.ToList().ForEach(behaviour.StopCoroutine);
                 }
             }
-            else if (!wasActive && activeInHierarchy)
+            activeSelf = value;
+            if (!wasActive && activeInHierarchy)
             {
                 Array.ForEach(GetComponentsInChildren<MonoBehaviour>(), behaviour => EngineHost.Send(behaviour, "OnEnable"));
             }
