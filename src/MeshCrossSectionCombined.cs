@@ -152,7 +152,7 @@ public class MeshCrossSectionCombined : MonoBehaviour
         // the engine ends the update coroutine when the object is switched off: start it again
         if (doUpdate)
         {
-            doUpdate = false;
+            StopAutoUpdate();
             StartAutoUpdate();
         }
     }
