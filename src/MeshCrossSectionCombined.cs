@@ -271,13 +271,11 @@ public class MeshCrossSectionCombined : MonoBehaviour
                                 if (cornerCluster.doesLoop)
                                 {
                                     // connect first and last point
-                                    Vector3[] tempVerts = new Vector3[] { cornerCluster.cornerPoints[cornerCluster.cornerPoints.Length - 1], cornerCluster.cornerPoints[0] };
-                                    cornerLines.Add(new LineInfo(tempVerts, false));
+                                    cornerLines.Add(new LineInfo(new Vector3[] { cornerCluster.cornerPoints[cornerCluster.cornerPoints.Length - 1], cornerCluster.cornerPoints[0] }, false));
                                 }
                                 for(int i = 1; i < cornerCluster.cornerPoints.Length; i++)
                                 {
-                                    Vector3[] tempVerts = new Vector3[] { cornerCluster.cornerPoints[i - 1], cornerCluster.cornerPoints[i] };
-                                    cornerLines.Add(new LineInfo(tempVerts, false));
+                                    cornerLines.Add(new LineInfo(new Vector3[] { cornerCluster.cornerPoints[i - 1], cornerCluster.cornerPoints[i] }, false));
                                 }
                             }
                         }
@@ -311,22 +309,22 @@ public class MeshCrossSectionCombined : MonoBehaviour
             Vector3 v2 = meshVertices[indexes.y];
             Vector3 v3 = meshVertices[indexes.z];
 
-            bool v1_Below = false, v2_below = false, v3_Below = false;
+            bool v1Below = false, v2Below = false, v3Below = false;
             if (v1.y < planeTransform.position.y)
             {
-                v1_Below = true;
+                v1Below = true;
             }
             if (v2.y < planeTransform.position.y)
             {
-                v2_below = true;
+                v2Below = true;
             }
             if (v3.y < planeTransform.position.y)
             {
-                v3_Below = true;
+                v3Below = true;
             }
-            if (v1_Below == v2_below && v1_Below != v3_Below)
+            if (v1Below == v2Below && v1Below != v3Below)
             {
-                if (v3_Below)
+                if (v3Below)
                 {
                     //add line between v3_1 and v3_2
                     lineInfo = new LineInfo(new Vector3[] { GetIntersection(v3, v1), GetIntersection(v3, v2) }, false);
@@ -341,9 +339,9 @@ public class MeshCrossSectionCombined : MonoBehaviour
                     added = true;
                 }
             }
-            else if (v2_below == v3_Below && v2_below != v1_Below)
+            else if (v2Below == v3Below && v2Below != v1Below)
             {
-                if (v1_Below)
+                if (v1Below)
                 {
                     //add line between v1_2 and v1_3
                     lineInfo = new LineInfo(new Vector3[] { GetIntersection(v1, v2), GetIntersection(v1, v3) }, false);
@@ -358,9 +356,9 @@ public class MeshCrossSectionCombined : MonoBehaviour
                     added = true;
                 }
             }
-            else if (v3_Below == v1_Below && v3_Below != v2_below)
+            else if (v3Below == v1Below && v3Below != v2Below)
             {
-                if (v2_below)
+                if (v2Below)
                 {
                     // line between v2_3 and v1_2
                     lineInfo = new LineInfo(new Vector3[] { GetIntersection(v2, v3), GetIntersection(v1, v2) }, false);
@@ -404,9 +402,9 @@ public class MeshCrossSectionCombined : MonoBehaviour
 
     protected Vector3 GetIntersection(Vector3 vertexBelow, Vector3 vertexAbove)
     {
-        float triangleHeight = Vector3.Dot(planeTransform.position - vertexBelow, planeTransform.up);
-        float h1 = Vector3.Dot(vertexAbove - vertexBelow, planeTransform.up);
-        float t = triangleHeight / h1;
+        float planeHeight = Vector3.Dot(planeTransform.position - vertexBelow, planeTransform.up);
+        float edgeHeight = Vector3.Dot(vertexAbove - vertexBelow, planeTransform.up);
+        float t = planeHeight / edgeHeight;
         return vertexBelow + t * (vertexAbove - vertexBelow);
     }
 
@@ -508,19 +506,18 @@ public class MeshCrossSectionCombined : MonoBehaviour
                 todo.Add(section, true);
             }
             // start building new clusters from first section
-            foreach (SectionInfo dictionaryEntry in sectionInfos)
+            foreach (SectionInfo section in sectionInfos)
             {
-                if (todo.ContainsKey(dictionaryEntry))
+                if (todo.ContainsKey(section))
                 {
                     amountOfClusters++;
-                    SectionInfo section = dictionaryEntry;
                     todo.Remove(section);
 
                     // start new cluster
                     LinkedList<SectionInfo> sections = new LinkedList<SectionInfo>();
-                    LinkedList<bool> keepDefault = new LinkedList<bool>();
+                    LinkedList<bool> sectionBackwardsInfo = new LinkedList<bool>();
                     sections.AddFirst(section);
-                    keepDefault.AddFirst(false);
+                    sectionBackwardsInfo.AddFirst(false);
 
                     bool nextFound = false;
 
@@ -532,7 +529,7 @@ public class MeshCrossSectionCombined : MonoBehaviour
                         {
                             // add at beginning
                             sections.AddFirst(checkSection);
-                            keepDefault.AddFirst(true);
+                            sectionBackwardsInfo.AddFirst(true);
 
                             todo.Remove(checkSection);
                             nextFound = true;
@@ -542,7 +539,7 @@ public class MeshCrossSectionCombined : MonoBehaviour
                         {
                             // add at beginning
                             sections.AddFirst(checkSection);
-                            keepDefault.AddFirst(false);
+                            sectionBackwardsInfo.AddFirst(false);
 
                             todo.Remove(checkSection);
                             nextFound = true;
@@ -552,7 +549,7 @@ public class MeshCrossSectionCombined : MonoBehaviour
                         {
                             // add at end
                             sections.AddLast(checkSection);
-                            keepDefault.AddLast(false);
+                            sectionBackwardsInfo.AddLast(false);
 
                             todo.Remove(checkSection);
                             nextFound = true;
@@ -562,7 +559,7 @@ public class MeshCrossSectionCombined : MonoBehaviour
                         {
                             // add at end
                             sections.AddLast(checkSection);
-                            keepDefault.AddLast(true);
+                            sectionBackwardsInfo.AddLast(true);
 
                             todo.Remove(checkSection);
                             nextFound = true;
@@ -574,14 +571,14 @@ public class MeshCrossSectionCombined : MonoBehaviour
                     SectionInfo firstSection = sections.First.Value;
                     SectionInfo lastSection = sections.Last.Value;
 
-                    bool firstDefault = keepDefault.First.Value;
-                    bool lastDefault = keepDefault.Last.Value;
+                    bool firstBackwards = sectionBackwardsInfo.First.Value;
+                    bool lastBackwards = sectionBackwardsInfo.Last.Value;
 
                     Vector3 firstPoint = firstSection.startPoint;
-                    if (firstDefault) firstPoint = firstSection.endPoint;
+                    if (firstBackwards) firstPoint = firstSection.endPoint;
 
                     Vector3 lastPoint = lastSection.endPoint;
-                    if (lastDefault) lastPoint = lastSection.startPoint;
+                    if (lastBackwards) lastPoint = lastSection.startPoint;
 
                     // continue searching next section until one is found
                     while(nextFound)
@@ -596,7 +593,7 @@ public class MeshCrossSectionCombined : MonoBehaviour
                             {
                                 // add at beginning
                                 sections.AddFirst(checkSection);
-                                keepDefault.AddFirst(true);
+                                sectionBackwardsInfo.AddFirst(true);
 
                                 todo.Remove(checkSection);
                                 nextFound = true;
@@ -607,7 +604,7 @@ public class MeshCrossSectionCombined : MonoBehaviour
                             {
                                 // add at beginning
                                 sections.AddFirst(checkSection);
-                                keepDefault.AddFirst(false);
+                                sectionBackwardsInfo.AddFirst(false);
 
                                 todo.Remove(checkSection);
                                 nextFound = true;
@@ -618,7 +615,7 @@ public class MeshCrossSectionCombined : MonoBehaviour
                             {
                                 // add at end
                                 sections.AddLast(checkSection);
-                                keepDefault.AddLast(false);
+                                sectionBackwardsInfo.AddLast(false);
 
                                 todo.Remove(checkSection);
                                 nextFound = true;
@@ -629,7 +626,7 @@ public class MeshCrossSectionCombined : MonoBehaviour
                             {
                                 // add at end
                                 sections.AddLast(checkSection);
-                                keepDefault.AddLast(true);
+                                sectionBackwardsInfo.AddLast(true);
 
                                 todo.Remove(checkSection);
                                 nextFound = true;
@@ -645,7 +642,7 @@ public class MeshCrossSectionCombined : MonoBehaviour
                     {
                         wasLoop = true;
                     }
-                    SectionClusterInfo foundCluster = new SectionClusterInfo(sections, keepDefault, wasLoop);
+                    SectionClusterInfo foundCluster = new SectionClusterInfo(sections, sectionBackwardsInfo, wasLoop);
                     sectionClusterInfos.Add(foundCluster);
                 }
             }
