@@ -156,8 +156,8 @@ public class MeshAnalysisCombined : MeshAnalysisBase
         if (combinedMeshObject != null)
         {
             biggestTriangleSize = 0;
-            bool doSetMinMax = false;
-            bool doMinMaxY = false;
+            bool isLowestYPointSet = false;
+            bool isHeighestYPointSet = false;
 
             //Get the mesh being shown
             MeshFilter meshInfo = combinedMeshObject.GetComponent<MeshFilter>();
@@ -212,7 +212,7 @@ public class MeshAnalysisCombined : MeshAnalysisBase
                 // The extremes are seeded from the first triangle rather than from 0, so a mesh
                 // lying wholly above or below zero still reports its true range. With no triangles
                 // both keep their previous values.
-                if (doSetMinMax)
+                if (isLowestYPointSet)
                 {
                     if (minHeight < lowestYPoint)
                     {
@@ -222,10 +222,10 @@ public class MeshAnalysisCombined : MeshAnalysisBase
                 else
                 {
                     lowestYPoint = minHeight;
-                    doSetMinMax = true;
+                    isLowestYPointSet = true;
                 }
 
-                if (doMinMaxY)
+                if (isHeighestYPointSet)
                 {
                     if (maxHeight > heighestYPoint)
                     {
@@ -235,7 +235,7 @@ public class MeshAnalysisCombined : MeshAnalysisBase
                 else
                 {
                     heighestYPoint = maxHeight;
-                    doMinMaxY = true;
+                    isHeighestYPointSet = true;
                 }
 
                 #endregion
@@ -353,15 +353,15 @@ public class MeshAnalysisCombined : MeshAnalysisBase
             {
                 trianglesAtDepth[i] = new List<MeshAnalysisHelper.TriangleCombinedInfo>();
 
-                foreach (MeshAnalysisHelper.TriangleCombinedInfo _triangle in trianglesAtDepth[-1 + i])
+                foreach (MeshAnalysisHelper.TriangleCombinedInfo triangle in trianglesAtDepth[i - 1])
                 {
-                    if (!visitedTriangles.ContainsKey(_triangle))
+                    if (!visitedTriangles.ContainsKey(triangle))
                     {
-                        visitedTriangles.Add(_triangle, true);
+                        visitedTriangles.Add(triangle, true);
 
-                        foreach (int _neighbourIndex in _triangle.neighbourIndexes)
+                        foreach (int neighbourIndex in triangle.neighbourIndexes)
                         {
-                            trianglesAtDepth[i].Add(meshTrianglesByAvgHeight[_neighbourIndex]);
+                            trianglesAtDepth[i].Add(meshTrianglesByAvgHeight[neighbourIndex]);
                         }
                     }
                 }
@@ -373,9 +373,9 @@ public class MeshAnalysisCombined : MeshAnalysisBase
                 // Colours repeat by depth, e.g. with green and blue, depth 0 is green, 1 blue, 2
                 // green. Levels are drawn deepest first, so the start triangle is drawn last.
                 int colourIndex = i % neighbourVisualizationColours.Length;
-                foreach (MeshAnalysisHelper.TriangleCombinedInfo _triangle in trianglesAtDepth[i])
+                foreach (MeshAnalysisHelper.TriangleCombinedInfo triangle in trianglesAtDepth[i])
                 {
-                    DrawTriangle(_triangle, neighbourVisualizationColours[colourIndex], neighbourVisualisationStayDuration);
+                    DrawTriangle(triangle, neighbourVisualizationColours[colourIndex], neighbourVisualisationStayDuration);
                 }
             }
         }
@@ -393,8 +393,8 @@ public class MeshAnalysisCombined : MeshAnalysisBase
         if (!useSetHeights)
         {
             //Self-Centered on the object that the script is attached to      
-            lowerBoudaryIndex = MeshAnalysisHelper.GetSmallestIndexOverLimit(avgHeights, base.transform.position.y - showTrianglesSliceHeight * 0.5f);
-            upperBoundaryIndex = MeshAnalysisHelper.GetBiggestIndexUnderEqualLimit(avgHeights, base.transform.position.y + showTrianglesSliceHeight * 0.5f);
+            lowerBoudaryIndex = MeshAnalysisHelper.GetSmallestIndexOverLimit(avgHeights, transform.position.y - showTrianglesSliceHeight * 0.5f);
+            upperBoundaryIndex = MeshAnalysisHelper.GetBiggestIndexUnderEqualLimit(avgHeights, transform.position.y + showTrianglesSliceHeight * 0.5f);
         }
         else if (showTrianglesAboveHeight <= showTrianglesBelowHeight)
         {

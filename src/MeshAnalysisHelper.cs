@@ -37,14 +37,14 @@ public class MeshAnalysisHelper : MonoBehaviour
     }
 
     /// <summary>
-    /// Returns the index of the biggest entry that is still less than or equal to the UpperLimit. 
+    /// Returns the index of the biggest entry that is still less than or equal to the upperLimit. 
     /// </summary>
-    public static int GetBiggestIndexUnderEqualLimit(float[] values, float UpperLimit)
+    public static int GetBiggestIndexUnderEqualLimit(float[] values, float upperLimit)
     {
         // values must be sorted ascending. On a miss, BinarySearch returns the complement of the
         // first larger entry's index, so ~index - 1 is the last smaller entry; e.g. [1, 2, 4] with
         // limit 3 gives 1, and limit 0 gives -1 (none).
-        int index = System.Array.BinarySearch(values, UpperLimit);
+        int index = System.Array.BinarySearch(values, upperLimit);
         if (index < 0)
         {
             index = ~index - 1;
@@ -52,7 +52,7 @@ public class MeshAnalysisHelper : MonoBehaviour
         else
         {
             // A hit may be any of several equal entries: move on to the last of them.
-            while (index + 1 < values.Length && values[index + 1] == UpperLimit) { index++; }
+            while (index + 1 < values.Length && values[index + 1] == upperLimit) { index++; }
         }
 
         if (index >= 0 && index < values.Length)
