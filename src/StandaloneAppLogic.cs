@@ -115,7 +115,7 @@ public class StandaloneAppLogic : MonoBehaviour
     protected bool isViewSplit = true;
 
     protected float fpsCounterTimer = 0f;
-    protected float cameraLastXRotationX = 0f;
+    protected float cameraLastRotationX = 0f;
 
     protected bool isSetupUnderway = false;
     protected bool wasMeshInnitialized = false;
@@ -492,7 +492,7 @@ public class StandaloneAppLogic : MonoBehaviour
         {
             moveCameraTransform.LookAt(cameraTarget);
 
-            cameraLastXRotationX = moveCameraTransform.rotation.eulerAngles.x;
+            cameraLastRotationX = moveCameraTransform.rotation.eulerAngles.x;
         }
 
         AdjustInputUIValuesStandard();
@@ -554,46 +554,46 @@ public class StandaloneAppLogic : MonoBehaviour
                 zoomAxis = Input.GetKey(KeyCode.Q) ? 1f : -1f;
             }
 
-            float newXRotationZ = -rotationAxis.x * inputMoveScaleFactor * Time.deltaTime;
-            float newXRotationX = rotationAxis.y * inputMoveScaleFactor * Time.deltaTime;
-            float summedXRotationX = cameraLastXRotationX + newXRotationX;
+            float newRotationY = -rotationAxis.x * inputMoveScaleFactor * Time.deltaTime;
+            float newRotationX = rotationAxis.y * inputMoveScaleFactor * Time.deltaTime;
+            float summedRotationX = cameraLastRotationX + newRotationX;
 
-            if(summedXRotationX > 90 && summedXRotationX <= 180)
+            if(summedRotationX > 90 && summedRotationX <= 180)
             {
-                summedXRotationX = 90;
+                summedRotationX = 90;
 
-                moveCameraTransform.eulerAngles = new Vector3(summedXRotationX, moveCameraTransform.eulerAngles.y, moveCameraTransform.eulerAngles.z);
+                moveCameraTransform.eulerAngles = new Vector3(summedRotationX, moveCameraTransform.eulerAngles.y, moveCameraTransform.eulerAngles.z);
                 moveCameraTransform.position = cameraTarget.position + (cameraTarget.position - moveCameraTransform.position).magnitude * Vector3.up;
 
-                cameraLastXRotationX = summedXRotationX;
+                cameraLastRotationX = summedRotationX;
             }
-            else if(summedXRotationX > 180 && summedXRotationX < 270)
+            else if(summedRotationX > 180 && summedRotationX < 270)
             {
-                summedXRotationX = 270;
+                summedRotationX = 270;
 
-                moveCameraTransform.eulerAngles = new Vector3(summedXRotationX, moveCameraTransform.eulerAngles.y, moveCameraTransform.eulerAngles.z);
+                moveCameraTransform.eulerAngles = new Vector3(summedRotationX, moveCameraTransform.eulerAngles.y, moveCameraTransform.eulerAngles.z);
                 moveCameraTransform.position = cameraTarget.position + (cameraTarget.position - moveCameraTransform.position).magnitude * Vector3.down;
 
-                cameraLastXRotationX = summedXRotationX;
+                cameraLastRotationX = summedRotationX;
             }
             else
             {
-                moveCameraTransform.RotateAround(cameraTarget.position, Vector3.up, newXRotationZ);
-                moveCameraTransform.RotateAround(cameraTarget.position, moveCameraTransform.right, newXRotationX);
+                moveCameraTransform.RotateAround(cameraTarget.position, Vector3.up, newRotationY);
+                moveCameraTransform.RotateAround(cameraTarget.position, moveCameraTransform.right, newRotationX);
 
-                cameraLastXRotationX += newXRotationX;
+                cameraLastRotationX += newRotationX;
             }
 
             moveCameraTransform.LookAt(cameraTarget);
 
-            while(cameraLastXRotationX > 360)
+            while(cameraLastRotationX > 360)
             {
-                cameraLastXRotationX -= 360;
+                cameraLastRotationX -= 360;
             }
 
-            while(cameraLastXRotationX < 0)
+            while(cameraLastRotationX < 0)
             {
-                cameraLastXRotationX += 360;
+                cameraLastRotationX += 360;
             }
 
             if (zoomAxis != 0)
