@@ -106,7 +106,7 @@ public class VisualiseEdges : MonoBehaviour
 
     #region Scale
 
-    protected Transform DrawingParent;
+    protected Transform drawingParent;
     protected LineRenderer scaleLineLengthRenderer;
     protected LineRenderer scaleLineCapARenderer;
     protected LineRenderer scaleLineCapBRenderer;
@@ -213,8 +213,7 @@ public class VisualiseEdges : MonoBehaviour
 
     protected void Start ()
     {
-        GameObject drawingParent = new GameObject("Drawing");
-        DrawingParent = drawingParent.transform;
+        drawingParent = new GameObject("Drawing").transform;
         edgeLineRenderers = new List<LineRenderer>();
         SetupScale();
         wasSetupCompleted = true;
@@ -320,9 +319,9 @@ public class VisualiseEdges : MonoBehaviour
             {
                 GameObject newEdgeLine = new GameObject("Line " + i);
 
-                if (DrawingParent != null)
+                if (drawingParent != null)
                 {
-                    newEdgeLine.transform.parent = DrawingParent;
+                    newEdgeLine.transform.parent = drawingParent;
                 }
 
                 if (drawingLayerName != "")
@@ -631,7 +630,7 @@ public class VisualiseEdges : MonoBehaviour
         switch(imageSizeType)
         {
             case ImageSizeType.SetImageSize:
-                exportRatio = (float)imageSize.y / (float)imageSize.x;
+                exportRatio = (float)imageSize.y / imageSize.x;
                 break;
             case ImageSizeType.SetImageResolution:
                 imageSize.x = (int)(croppedBounds.size.x * imagePixelsPerUnit);
@@ -671,9 +670,9 @@ public class VisualiseEdges : MonoBehaviour
     {
         GameObject scaleLineLengthGameObject = new GameObject("ScaleLineLength");
 
-        if (DrawingParent != null)
+        if (drawingParent != null)
         {
-            scaleLineLengthGameObject.transform.parent = DrawingParent;
+            scaleLineLengthGameObject.transform.parent = drawingParent;
         }
 
         if (drawingLayerName != "")
@@ -685,9 +684,9 @@ public class VisualiseEdges : MonoBehaviour
         
         GameObject scaleLineCapAGameObject = new GameObject("ScaleLineCapA");
 
-        if (DrawingParent != null)
+        if (drawingParent != null)
         {
-            scaleLineCapAGameObject.transform.parent = DrawingParent;
+            scaleLineCapAGameObject.transform.parent = drawingParent;
         }
 
         if (drawingLayerName != "")
@@ -699,9 +698,9 @@ public class VisualiseEdges : MonoBehaviour
 
         GameObject scaleLineCapBGameObject = new GameObject("ScaleLineCapB");
 
-        if (DrawingParent != null)
+        if (drawingParent != null)
         {
-            scaleLineCapBGameObject.transform.parent = DrawingParent;
+            scaleLineCapBGameObject.transform.parent = drawingParent;
         }
 
         if (drawingLayerName != "")
@@ -713,7 +712,7 @@ public class VisualiseEdges : MonoBehaviour
 
         if (scaleTextPrefab != null)
         {
-            GameObject scaleTextGameObject = Instantiate(scaleTextPrefab, Vector3.zero, Quaternion.identity, DrawingParent);
+            GameObject scaleTextGameObject = Instantiate(scaleTextPrefab, Vector3.zero, Quaternion.identity, drawingParent);
             scaleTextGameObject.name = "ScaleText";
             scaleTextTransform = scaleTextGameObject.transform;
             scaleText = scaleTextGameObject.GetComponentInChildren<TextMeshProUGUI>();
