@@ -6,7 +6,7 @@ using Xunit;
 using static MeshAnalysisHelper;
 
 /// <summary>
-/// Jobs 10 to 12: the analysis, section and visualiser tools, switched in the inspector.
+/// The analysis, section and visualiser tools, switched in the inspector.
 /// </summary>
 public class InspectorJobTests
 {

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 1 to 9, run through the start as a user runs them.
+/// Loading, placing, cutting, viewing and exporting, run through the start as a user runs them.
 /// </summary>
 public class StartJobTests
 {
