@@ -114,6 +114,14 @@ public class MeshCrossSectionCombined : MonoBehaviour
             }
         }
     }
+    protected void RestartAutoUpdate()
+    {
+        if (doUpdate)
+        {
+            StopAutoUpdate();
+            StartAutoUpdate();
+        }
+    }
 
     public void SetupMeshInfo(Vector3[] vertices, TriangleCombinedInfo[] triangles, float[] heights)
     {
@@ -122,11 +130,7 @@ public class MeshCrossSectionCombined : MonoBehaviour
         meshTriangleHeights = heights;
 
         // a pass under way still counts the old triangles: start it again on the new ones
-        if (doUpdate)
-        {
-            StopAutoUpdate();
-            StartAutoUpdate();
-        }
+        RestartAutoUpdate();
     }
 
     public int GetRefreshStepAmount()
@@ -150,11 +154,7 @@ public class MeshCrossSectionCombined : MonoBehaviour
     protected void OnEnable()
     {
         // the engine ends the update coroutine when the object is switched off: start it again
-        if (doUpdate)
-        {
-            StopAutoUpdate();
-            StartAutoUpdate();
-        }
+        RestartAutoUpdate();
     }
 
     protected void Update()
