@@ -671,12 +671,12 @@ public class MeshCrossSectionCombined : MonoBehaviour
                 {
                     // start with last section (is a loop) and last line to close rift
                     SectionInfo startSection = sectionClusterInfo.sections[sectionClusterInfo.sections.Length - 1];
-                    lastLine = startSection.lines[backwards[backwards.Length - 1] ? 0 : startSection.lines.Count - 1];
+                    lastLine = GetLineInTraceOrder(startSection, backwards[backwards.Length - 1], startSection.lines.Count - 1);
                 }
                 else
                 {
                     // start with first section and line
-                    lastLine = sectionClusterInfo.sections[0].lines[backwards[0] ? sectionClusterInfo.sections[0].lines.Count - 1 : 0];
+                    lastLine = GetLineInTraceOrder(sectionClusterInfo.sections[0], backwards[0], 0);
                     startIndex = 1;
                 }
                 // trace all lines
@@ -688,7 +688,7 @@ public class MeshCrossSectionCombined : MonoBehaviour
                         {
                             startIndex = 0;
                         }
-                        LineInfo currentLine = section.lines[backwards[sectionIndex] ? section.lines.Count - 1 - i : i];
+                        LineInfo currentLine = GetLineInTraceOrder(section, backwards[sectionIndex], i);
 
                         // determine shared point and use last lines direction as overall direction
                         float distance1 = Vector3.Distance(currentLine.vertices[0], lastLine.vertices[0]);
@@ -783,6 +783,11 @@ public class MeshCrossSectionCombined : MonoBehaviour
             }
             Debug.Log("amount of points: " + amountOfPoints);
         }
+    }
+
+    protected static LineInfo GetLineInTraceOrder(SectionInfo section, bool backwards, int index)
+    {
+        return section.lines[backwards ? section.lines.Count - 1 - index : index];
     }
 
     protected void ShowSelectedSection()
