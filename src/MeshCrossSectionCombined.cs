@@ -684,10 +684,6 @@ public class MeshCrossSectionCombined : MonoBehaviour
                 {
                     for(int i = startIndex; i < section.lines.Count; i++)
                     {
-                        if(startIndex > 0)
-                        {
-                            startIndex = 0;
-                        }
                         LineInfo currentLine = GetLineInTraceOrder(section, backwards[sectionIndex], i);
 
                         // determine shared point and use last lines direction as overall direction
